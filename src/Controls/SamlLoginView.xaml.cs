@@ -174,7 +174,7 @@ namespace bralafen.Controls
                     {
                         // Undoes the registrations made in OnCompletedCoreWebView2Initialization;
                         // any exception during teardown is ignored.
-                        this.WebView.CoreWebView2.RemoveScriptToExecuteOnDocumentCreated(Resources.SamlManagerJs);
+                        this.WebView.CoreWebView2.RemoveScriptToExecuteOnDocumentCreated(Properties.Resources.SamlManagerJs);
                         this.WebView.CoreWebView2.RemoveHostObjectFromScript("samlJsObject");
                     }
                 }
@@ -272,7 +272,7 @@ namespace bralafen.Controls
 
             this.WebView.CoreWebView2.Settings.AreDevToolsEnabled = false;
             // Awaited before Reset navigates, so the first document already receives the script.
-            await this.WebView.CoreWebView2.AddScriptToExecuteOnDocumentCreatedAsync(Resources.SamlManagerJs);
+            await this.WebView.CoreWebView2.AddScriptToExecuteOnDocumentCreatedAsync(Properties.Resources.SamlManagerJs);
             this.WebView.CoreWebView2.AddHostObjectToScript("samlJsObject", SamlJsObject);
             Reset();
         }

@@ -51,7 +51,7 @@ namespace bralafen.Controls
             // With the built-in site in use, the default main-site domain is the starting value
             // for when the user switches over.
             UserSiteDomain = data.UseMainSite ? data.SiteDomain :
-                CaldarelSites.GetDefaultDomain(isMain: true, useCertificate, data.UseSaml);
+                CaldarelSites.GetDefaultDomain(useDR: false, useCertificate, data.UseSaml);
             UseCertificate = useCertificate;
             IsLoggedIn = isLoggedIn;
             ViewModel = new SettingViewModel

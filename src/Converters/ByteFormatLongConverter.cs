@@ -22,9 +22,8 @@ namespace bralafen.Converters
                 var b = Math.Pow(1024, i);
                 if (value >= b)
                 {
-                    // Example: 1536 gives 1536/1024 = 1.5, then 150 + 0.5 = 150.5, rounded away
-                    // from zero to 151, so the result is "1.51 KB".
-                    var result = Math.Round(value / b * 100 + 0.5, MidpointRounding.AwayFromZero) / 100;
+                    // Example: 1536 gives 1536/1024 = 1.5, then 150, so the result is "1.5 KB".
+                    var result = Math.Round(value / b * 100, MidpointRounding.AwayFromZero) / 100;
                     return $"{result} {UNITS[i]}";
                 }
             }

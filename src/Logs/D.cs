@@ -3,11 +3,11 @@ namespace bralafen.Logs
     public class D
     {
         /// <summary>
-        /// The body is empty, so every log line passed here is discarded, including the settings
-        /// dumps that contain session and password fields.
+        /// Writes the message to the debug output.
         /// </summary>
         public static void WriteLine(string message)
         {
+            System.Diagnostics.Debug.WriteLine(message);
         }
     }
 }

@@ -2,16 +2,6 @@ using System.Collections.Generic;
 
 namespace bralafen.Public
 {
-    /// <summary>プロキシ設定で「なし」以外の選択肢</summary>
-    public enum ProxyType
-    {
-		/// <summary>
-		/// The declaration order here is not the native value: HTTP is 0 and the SOCKS types are 4,
-		/// 5 and 6 (see ToProxyType). Do not cast between this enum and int.
-		/// </summary>
-		HTTP, SOCKS4, SOCKS5, SOCKS4A
-    }
-
 	/// <summary>プロキシ種別の列挙に対する拡張 &amp; ユーティリティ</summary>
 	public static class ProxyTypeExtend
     {
