@@ -110,6 +110,7 @@ namespace bralafen
         /// <summary>自動ログイン: ビューが読み込まれてからログインする</summary>
         private void OnContentRenderedMainWindow(object sender, EventArgs e)
         {
+            D.WriteLine("App#OnContentRenderedMainWindow() > auto login");
             window.ContentRendered -= OnContentRenderedMainWindow;
             ((LoginViewBase)window.ChildContent).Login();
         }
@@ -125,6 +126,7 @@ namespace bralafen
 
         private async void OnRequestLogout(object sender, EventArgs e)
         {
+            D.WriteLine("App#OnRequestLogout()");
             try
             {
                 await window.Logout();

@@ -1,4 +1,5 @@
 using System.Windows;
+using bralafen.Logs;
 
 namespace bralafen.Controls
 {
@@ -25,6 +26,7 @@ namespace bralafen.Controls
 
         private void OnClickOkButton(object sender, RoutedEventArgs e)
         {
+            D.WriteLine("ButtonTextCustomizableMessageBox#OnClickOkButton()");
             DialogResult = true;
         }
     }
