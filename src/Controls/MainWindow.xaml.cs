@@ -16,7 +16,7 @@ namespace bralafen.Controls
     public partial class MainWindow : Window
     {
         private readonly LoginView loginView;
-        private readonly SamlLoginView samlLoginView;
+        private SamlLoginView samlLoginView;
 
         /// <summary>ログアウトした時に発生するイベント</summary>
         public event EventHandler LoggedOut;
@@ -37,7 +37,6 @@ namespace bralafen.Controls
             InitializeComponent();
             DataContext = viewModel;
             loginView = new LoginView();
-            samlLoginView = new SamlLoginView();
             ResetViews();
         }
 
@@ -47,6 +46,12 @@ namespace bralafen.Controls
         /// </summary>
         public void ResetViews()
         {
+            // SamlLoginView disposes its WebView when unloaded, so one that has left the window
+            // can't be shown again.
+            if (samlLoginView?.IsLoaded != true)
+            {
+                samlLoginView = new SamlLoginView();
+            }
             foreach (LoginViewBase view in new LoginViewBase[] { loginView, samlLoginView })
             {
                 view.DataContext = null;
