@@ -105,6 +105,9 @@ namespace bralafen.Tests
             Assert.True(encrypted.All(c => c < 128));
             Assert.NotEqual(value, encrypted);
             Assert.Equal(value, Encryption.Decrypt(encrypted));
+            // Longer than the 32 bytes the output buffer holds beyond the IV.
+            var longValue = new string('x', 40);
+            Assert.Equal(longValue, Encryption.Decrypt(Encryption.Encrypt(longValue)));
         }
     }
 }

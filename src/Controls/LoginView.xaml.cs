@@ -342,8 +342,8 @@ namespace bralafen.Controls
                         status = YassfsDll.GetPKIInfo(out pkiCorporateId, out pkiUserId, out needRemote);
                         if (status == 0)
                         {
-                            // The returned strings may carry NUL characters, which are removed
-                            // before the IDs are stored and passed to Mount.
+                            // Any NUL characters are removed before the IDs are stored and
+                            // passed to Mount.
                             ViewModel.CorporateId = pkiCorporateId.Replace("\0", String.Empty);
                             ViewModel.UserId = pkiUserId.Replace("\0", String.Empty);
                             // The server also wants a password, so the password box is enabled and

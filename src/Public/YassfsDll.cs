@@ -107,9 +107,10 @@ namespace bralafen.Public
             if (src == null || src.Length == 0) { dst = null; return 0; }
 
             int len = src.Length;
-            // Encrypted output can be larger than the input, for example to hold the IV, so this
-            // reserves at least IV length plus 33 bytes, or input length plus 1.
-            byte[] tmp = new byte[Math.Max(PASSWORD_SIZE + iv.Length + 1, len + 1)];
+            // Encrypted output can be larger than the input, to hold the IV and up to one block
+            // (the IV's length) of padding, so this reserves at least IV length plus 33 bytes, or
+            // input length plus twice the IV length plus 1.
+            byte[] tmp = new byte[Math.Max(PASSWORD_SIZE + iv.Length + 1, len + 2 * iv.Length + 1)];
             int status = NativeMethods.yassfs_encryptBytes(tmp, src, len, key, iv);
             if (status < 0) { dst = null; return status; }
             // The native return value is the number of bytes written; only that many bytes are
@@ -176,13 +177,12 @@ namespace bralafen.Public
         /// <returns>成功したら 0, 失敗したら -1</returns>
         public static int GetPKIInfo(out string corpId, out string userId, out bool requiredPassword)
         {
-			// These are fixed-size byte buffers. Decoding keeps the bytes after the native
-			// terminator, so trailing NUL characters stay in the strings.
+			// These are fixed-size byte buffers. Each string ends at the native terminator.
 			byte[] corpIdBuf = new byte[330];
 			byte[] userIdBuf = new byte[1290];
 			int status = NativeMethods.yassfs_getPKIInfo(corpIdBuf, userIdBuf, out requiredPassword);
-            corpId = new string(Encoding.GetEncoding("Shift_JIS").GetChars(corpIdBuf));
-            userId = new string(Encoding.GetEncoding("Shift_JIS").GetChars(userIdBuf));
+            corpId = new string(Encoding.GetEncoding("Shift_JIS").GetChars(corpIdBuf)).Split('\0')[0];
+            userId = new string(Encoding.GetEncoding("Shift_JIS").GetChars(userIdBuf)).Split('\0')[0];
 			Logs.D.WriteLine($"yassfs_getPKIInfo: status={status}");
 			return status;
         }

@@ -79,11 +79,11 @@ static int crypt_cfb(int encrypt, unsigned char *dst, const unsigned char *src, 
     return ok ? out + tail : -1;
 }
 
-/* Writes the iv, then the ciphertext, to dst; dst holds max(49, len + 1) bytes. */
+/* Writes the iv, then the ciphertext, to dst; dst holds max(49, len + 33) bytes. */
 int yassfs_encryptBytes(unsigned char *dst, const unsigned char *src, int len,
                         const unsigned char *key, const unsigned char *iv)
 {
-    int capacity = len + 1 > PASSWORD_SIZE + IV_SIZE + 1 ? len + 1 : PASSWORD_SIZE + IV_SIZE + 1;
+    int capacity = len + 2 * IV_SIZE + 1 > PASSWORD_SIZE + IV_SIZE + 1 ? len + 2 * IV_SIZE + 1 : PASSWORD_SIZE + IV_SIZE + 1;
     if (len < 0 || IV_SIZE + len > capacity)
         return -1;
     memcpy(dst, iv, IV_SIZE);
