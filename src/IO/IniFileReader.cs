@@ -98,6 +98,8 @@ namespace bralafen.IO
                 // => 524288 CERT_NAME_STR_CRLF_FLAG
                 name, // _Out_writes_(csz) LPTSTR psz,
                 Convert.ToUInt32(name.Capacity)); // _In_range_(>, 0) DWORD csz
+            Marshal.FreeCoTaskMem(pBlob);
+            Marshal.FreeCoTaskMem(pData);
 
             return name.ToString();
         }
@@ -162,7 +164,7 @@ namespace bralafen.IO
             {
                 s = s.Substring(0, s.Length - 1);
             }
-            if (!s.StartsWith("@ByteArray(") && !s.EndsWith(")"))
+            if (!s.StartsWith("@ByteArray(") || !s.EndsWith(")"))
             {
                 return null;
             }
