@@ -94,6 +94,7 @@ namespace bralafen.Controls
         /// <param name="e">イベント引数</param>
         private void OnUnloaded(object sender, RoutedEventArgs e)
         {
+            MainWindow.LoggedOut -= OnLoggedOut;
             MainViewModel model = ViewModel;
             if ((model != null) && (model.Certificates != null))
             {

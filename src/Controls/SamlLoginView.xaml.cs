@@ -153,9 +153,18 @@ namespace bralafen.Controls
             if (this.IsInitializedCoreWebView2 == false)
             {
                 D.WriteLine($"SamlLoginView#OnLoaded > IsInitializedCoreWebView2");
-                var environment = await CoreWebView2Environment.CreateAsync(userDataFolder: IO.Paths.WebView2DataPath);
-                await this.WebView.EnsureCoreWebView2Async(environment);
-                
+                try
+                {
+                    var environment = await CoreWebView2Environment.CreateAsync(userDataFolder: IO.Paths.WebView2DataPath);
+                    await this.WebView.EnsureCoreWebView2Async(environment);
+                }
+                catch (Exception exception)
+                {
+                    // A failure that reached the completion handler has been shown there; one in
+                    // creating the environment, such as a missing WebView2 runtime, is shown here.
+                    if (this.IsInitializedCoreWebView2 == false)
+                        messageBox.ShowError(exception);
+                }
             }
         }
 
@@ -166,6 +175,7 @@ namespace bralafen.Controls
         /// <param name="e"></param>
         private void OnUnloaded(object sender, RoutedEventArgs e)
         {
+            this.MainWindow.LoggedOut -= this.OnLoggedOut;
             try
             {
                 if (this.IsInitializedCoreWebView2)
@@ -460,7 +470,7 @@ namespace bralafen.Controls
                 if (navigationId != this.LatestNavigationId)
                     break;
 
-                Thread.Sleep(200);
+                await Task.Delay(200);
             }
             return null;
         }

@@ -32,14 +32,15 @@ namespace bralafen.Controls
         private string CurrentCorporateId { get; set; }
         /// <summary>
         /// Last domain typed for the CaldarelWork site. It is restored when that radio button is
-        /// chosen again and after a failed check.
+        /// chosen again.
         /// </summary>
         private string UserSiteDomain { get; set; }
         private readonly bool UseCertificate;
         /// <summary>
-        /// Site choice at open, used to roll the view model back if the online check throws.
+        /// Domain in effect when the dialog opened. The API is pointed back at it after the online
+        /// check.
         /// </summary>
-        private readonly bool UseMainSite;
+        private readonly string CurrentSiteDomain;
         private readonly bool IsLoggedIn;
 
         public SettingWindow(SettingData data, bool useCertificate, bool isLoggedIn)
@@ -47,7 +48,7 @@ namespace bralafen.Controls
             InitializeComponent();
             messageBox = YassfsMessageBox.CreateInstance(this);
             CurrentCorporateId = data.SamlCorporateId;
-            UseMainSite = data.UseMainSite;
+            CurrentSiteDomain = data.SiteDomain;
             // With the built-in site in use, the default main-site domain is the starting value
             // for when the user switches over.
             UserSiteDomain = data.UseMainSite ? data.SiteDomain :
@@ -424,16 +425,18 @@ namespace bralafen.Controls
                 }
             }
 
+            // The built-in site's domain is empty while editing, so it is worked out as OK does.
+            var siteDomain = vm.UseMainSite ? vm.SiteDomain : CaldarelSites.GetDefaultDomain(!vm.UseMainSite, UseCertificate, vm.UseSaml);
             var shouldResetUrl = false;
             try
             {
                 // The online SAML check must reach the server being configured, so the API is
                 // pointed at the edited domain first.
-                if (UserSiteDomain != ViewModel.SiteDomain)
+                if (CurrentSiteDomain != siteDomain)
                 {
                     shouldResetUrl = true;
                     // Temporarily set the setting screen domain as the connection destination URL.
-                    API.ResetUrl(ViewModel.SiteUrl);
+                    API.ResetUrl(CaldarelSites.ToUrl(siteDomain));
                 }
                 // Authenticationw with CaldarelWork SAML non-empty string check.
                 if (vm.UseSaml)
@@ -491,16 +494,17 @@ namespace bralafen.Controls
             }
             catch (Exception ex)
             {
-                if (shouldResetUrl)
-                {
-                    // The view model is restored together with the API URL so both point at the
-                    // domain in effect before the check.
-                    ViewModel.UseMainSite = UseMainSite;
-                    ViewModel.SiteDomain = UserSiteDomain;
-                    API.ResetUrl(CaldarelSites.ToUrl(UserSiteDomain));
-                }
                 messageBox.ShowError(ex.GetInnermostException());
                 return false;
+            }
+            finally
+            {
+                // The edits stay in the dialog; the API goes back to the domain in effect, and
+                // after OK the caller points it at the saved one.
+                if (shouldResetUrl)
+                {
+                    API.ResetUrl(CaldarelSites.ToUrl(CurrentSiteDomain));
+                }
             }
 
             return true;
