@@ -105,7 +105,7 @@ namespace bralafen.Tests
             Assert.True(encrypted.All(c => c < 128));
             Assert.NotEqual(value, encrypted);
             Assert.Equal(value, Encryption.Decrypt(encrypted));
-            // Longer than the 32 bytes the output buffer holds beyond the IV.
+            // The 16-byte IV and 40 bytes of output pass the 49-byte minimum buffer.
             var longValue = new string('x', 40);
             Assert.Equal(longValue, Encryption.Decrypt(Encryption.Encrypt(longValue)));
         }
